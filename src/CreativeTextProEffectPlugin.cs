@@ -224,6 +224,7 @@ namespace CreativeTextProEffect
             props.Add(new BooleanProperty(PropertyNames.AddColor, false));
             props.Add(new Int32Property(PropertyNames.ColorAdjust, 0, -180, 180, true));
             props.Add(new Int32Property(PropertyNames.SatAdjust, 100, 0, 200, true));
+            props.Add(new TabContainerStateProperty(PropertyNames.TabContainer));
 
 
             var propRules = new List<PropertyCollectionRule>();

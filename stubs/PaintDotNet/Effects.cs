@@ -1,7 +1,6 @@
 // Part of the stand-in for Paint.NET's API (the host that loads the effect), which can't be had
 // here: the effect's lifecycle, its token and the environment the host hands it.
 using System;
-using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using PaintDotNet.IndirectUI;
@@ -150,5 +149,8 @@ namespace PaintDotNet.Effects
         protected virtual void OnCustomizeConfigUIWindowProperties(PropertyCollection props)
         {
         }
+
+        /// <summary>The dialog built from the effect's properties, configuration UI and window properties.</summary>
+        public PropertyBasedEffectConfigDialog CreateConfigDialog() => new PropertyBasedEffectConfigDialog(this);
     }
 }

@@ -6,6 +6,7 @@ using CreativeTextProEffect;
 using PaintDotNet;
 using PaintDotNet.Clipboard;
 using PaintDotNet.Effects;
+using PaintDotNet.IndirectUI;
 using Xunit;
 using Names = CreativeTextProEffect.CreativeTextProEffectPlugin.PropertyNames;
 using Variation = CreativeTextProEffect.CreativeTextProEffectPlugin.VariationOptions;
@@ -230,6 +231,26 @@ namespace CreativeTextProEffect.Tests
             Surface whole = Text("Hi", settings);
             Rectangle[] bands = Enumerable.Range(0, 4).Select(i => new Rectangle(0, i * 18, 160, Math.Min(18, 70 - i * 18))).ToArray();
             Assert.Equal(Pixels(whole), Pixels(Text("Hi", settings, bands)));
+        }
+
+        [Fact]
+        public void ConfigUIHoldsFourTabsInTheEffectsOrder()
+        {
+            using (var effect = new CreativeTextProEffectPlugin())
+            {
+                var ui = (TabContainerControlInfo)effect.CreateConfigUI(effect.CreatePropertyCollection());
+                var tabs = ui.ChildControls.Cast<TabPageControlInfo>().ToArray();
+                Assert.Equal(new[] { "Text", "Shadow Direction", "Texture", "Color Adjustments" }, tabs.Select(tab => tab.Text));
+                var expected = new[]
+                {
+                    new[] { Names.TextVar, Names.FontName, Names.FontSize, Names.Object },
+                    new[] { Names.LightAngle, Names.BlurAmt, Names.Soft },
+                    new[] { Names.Variation, Names.VariationPct, Names.Zoom, Names.RotateVariation },
+                    new[] { Names.AddColor, Names.ColorAdjust, Names.SatAdjust },
+                };
+                Assert.Equal(expected, tabs.Select(tab => tab.ChildControls.Cast<PropertyControlInfo>().Select(c => (Names)c.Property.Name).ToArray()));
+                Assert.Equal("Creative Text Pro v6.0", effect.CreateWindowProperties()[ControlInfoPropertyNames.WindowTitle].Value);
+            }
         }
     }
 }
