@@ -252,5 +252,26 @@ namespace CreativeTextProEffect.Tests
                 Assert.Equal("Creative Text Pro v6.0", effect.CreateWindowProperties()[ControlInfoPropertyNames.WindowTitle].Value);
             }
         }
+
+        [Fact]
+        public void RulesGreyWhatTheChoiceDoesNotUse()
+        {
+            using (var effect = new CreativeTextProEffectPlugin())
+            {
+                var props = effect.CreatePropertyCollection();
+                Assert.True(props[Names.VariationPct].ReadOnly);
+
+                props[Names.Variation].Value = Variation.Zebra;
+                Assert.False(props[Names.ColorAdjust].ReadOnly);
+                Assert.False(props[Names.SatAdjust].ReadOnly);
+
+                props[Names.Variation].Value = Variation.Copper;
+                Assert.True(props[Names.ColorAdjust].ReadOnly);
+                Assert.False(props[Names.SatAdjust].ReadOnly);
+
+                props[Names.Object].Value = true;
+                Assert.All(new[] { Names.TextVar, Names.FontName, Names.FontSize }, name => Assert.True(props[name].ReadOnly));
+            }
+        }
     }
 }
