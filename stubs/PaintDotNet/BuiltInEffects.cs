@@ -95,23 +95,33 @@ namespace PaintDotNet.Effects
         }
     }
 
-    /// <summary>The mean over a disc of Radius pixels, from running sums along each row.</summary>
-    public sealed class UnfocusEffect : BuiltInEffect
+    /// <summary>A blur over Radius pixels, 0..200; 0 copies.</summary>
+    public abstract class BlurEffect : BuiltInEffect
     {
         public enum PropertyNames { Radius }
 
-        private int radius;
+        private readonly int defaultRadius;
+        protected int radius;
 
-        public UnfocusEffect() : base("Unfocus") { }
+        protected BlurEffect(string name, int defaultRadius) : base(name)
+        {
+            this.defaultRadius = defaultRadius;
+        }
 
         protected override PropertyCollection OnCreatePropertyCollection() =>
-            Collect(new Int32Property(PropertyNames.Radius, 4, 0, 200));
+            Collect(new Int32Property(PropertyNames.Radius, defaultRadius, 0, 200));
 
         protected override void OnSetRenderInfo(PropertyBasedEffectConfigToken token, RenderArgs dstArgs, RenderArgs srcArgs)
         {
             radius = token.GetProperty<Int32Property>(PropertyNames.Radius).Value;
             base.OnSetRenderInfo(token, dstArgs, srcArgs);
         }
+    }
+
+    /// <summary>The mean over a disc of Radius pixels, from running sums along each row.</summary>
+    public sealed class UnfocusEffect : BlurEffect
+    {
+        public UnfocusEffect() : base("Unfocus", 4) { }
 
         protected override unsafe void RenderRect(Surface src, Surface dst, Rectangle rect)
         {
@@ -155,22 +165,9 @@ namespace PaintDotNet.Effects
     }
 
     /// <summary>A Gaussian-weighted mean over Radius pixels, in two one-dimensional passes.</summary>
-    public sealed class GaussianBlurEffect : BuiltInEffect
+    public sealed class GaussianBlurEffect : BlurEffect
     {
-        public enum PropertyNames { Radius }
-
-        private int radius;
-
-        public GaussianBlurEffect() : base("Gaussian Blur") { }
-
-        protected override PropertyCollection OnCreatePropertyCollection() =>
-            Collect(new Int32Property(PropertyNames.Radius, 2, 0, 200));
-
-        protected override void OnSetRenderInfo(PropertyBasedEffectConfigToken token, RenderArgs dstArgs, RenderArgs srcArgs)
-        {
-            radius = token.GetProperty<Int32Property>(PropertyNames.Radius).Value;
-            base.OnSetRenderInfo(token, dstArgs, srcArgs);
-        }
+        public GaussianBlurEffect() : base("Gaussian Blur", 2) { }
 
         protected override unsafe void RenderRect(Surface src, Surface dst, Rectangle rect)
         {

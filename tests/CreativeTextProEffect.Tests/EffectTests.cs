@@ -174,10 +174,11 @@ namespace CreativeTextProEffect.Tests
             return stripes;
         }
 
-        private static Surface Clipboarded(bool rotate, Func<Surface> clipboard) => Object(token =>
+        private static Surface Clipboarded(bool rotate, Func<Surface> clipboard, double zoom = 1) => Object(token =>
         {
             token.SetPropertyValue(Names.Variation, Variation.Clipboard);
             token.SetPropertyValue(Names.RotateVariation, rotate);
+            token.SetPropertyValue(Names.Zoom, zoom);
         }, Shape(whole: true), clipboard);
 
         [Fact]
@@ -190,6 +191,11 @@ namespace CreativeTextProEffect.Tests
             Surface rotated = Clipboarded(true, Stripes);
             Assert.NotEqual(rotated[1, 20].R, rotated[5, 20].R);
             Assert.Equal(rotated[20, 1].R, rotated[20, 5].R);
+
+            // Zoom 0.5 samples every second row, so the bands come out half as high.
+            Assert.Equal(plain[20, 1].R, plain[20, 3].R);
+            Surface zoomed = Clipboarded(false, Stripes, 0.5);
+            Assert.NotEqual(zoomed[20, 1].R, zoomed[20, 3].R);
         }
 
         [Fact]
@@ -211,6 +217,14 @@ namespace CreativeTextProEffect.Tests
                 token.SetPropertyValue(Names.ColorAdjust, 180);
             });
             Assert.All(Midtones(turned), p => Assert.True(p.B > p.R, p.ToString()));
+
+            // Add color is ignored for the choices that do not offer it, such as solid Gold.
+            Surface gold = Object(token => token.SetPropertyValue(Names.Variation, Variation.Gold));
+            Assert.Equal(Pixels(gold), Pixels(Object(token =>
+            {
+                token.SetPropertyValue(Names.Variation, Variation.Gold);
+                token.SetPropertyValue(Names.AddColor, true);
+            })));
         }
 
         [Fact]
