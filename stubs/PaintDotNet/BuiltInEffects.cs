@@ -175,6 +175,7 @@ namespace PaintDotNet.Effects
             double sigma = Math.Max(r / 3.0, 0.5);
             double[] weights = Enumerable.Range(-r, 2 * r + 1).Select(i => Math.Exp(-i * i / (2 * sigma * sigma))).ToArray();
             double norm = weights.Sum();
+            weights = weights.Select(w => w / norm).ToArray();
             // The horizontal pass, for the rows that the vertical pass reads.
             int rows = rect.Height + 2 * r;
             var across = new double[rows, rect.Width, 4];
@@ -185,7 +186,7 @@ namespace PaintDotNet.Effects
                     for (int i = -r; i <= r; ++i)
                     {
                         ColorBgra c = GetClamped(src, rect.Left + x + i, rect.Top - r + j);
-                        double w = weights[i + r] / norm;
+                        double w = weights[i + r];
                         across[j, x, 0] += w * c.B;
                         across[j, x, 1] += w * c.G;
                         across[j, x, 2] += w * c.R;
@@ -201,7 +202,7 @@ namespace PaintDotNet.Effects
                     Array.Clear(sum, 0, 4);
                     for (int i = -r; i <= r; ++i)
                     {
-                        for (int c = 0; c < 4; ++c) sum[c] += weights[i + r] / norm * across[y + r + i, x, c];
+                        for (int c = 0; c < 4; ++c) sum[c] += weights[i + r] * across[y + r + i, x, c];
                     }
                     *dst.GetPointPointerUnchecked(rect.Left + x, rect.Top + y) =
                         ColorBgra.FromBgra(ToByte(sum[0]), ToByte(sum[1]), ToByte(sum[2]), ToByte(sum[3]));
