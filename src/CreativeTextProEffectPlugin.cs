@@ -205,7 +205,10 @@ namespace CreativeTextProEffect
                 new StringProperty(PropertyNames.TextVar, "Enter text here", 32767),
             };
 
-            _ = new InstalledFontCollection().Families;
+            using (InstalledFontCollection installedFonts = new InstalledFontCollection())
+            {
+                _ = installedFonts.Families;
+            }
 
 
             // Arial is the preferred default font, looked up by name in the list of usable
@@ -722,6 +725,7 @@ namespace CreativeTextProEffect
             // when there is no image, leaves the relief untextured.
             if (variation == (int)VariationOptions.Clipboard)
             {
+                clipboardSurface?.Dispose();
                 clipboardSurface = Services.GetService<IClipboardService>().TryGetSurface();
             }
             // imageSurface is created once and reused. Every bitmap texture in the switch below is
@@ -1027,7 +1031,8 @@ namespace CreativeTextProEffect
             Rectangle selection = this.EnvironmentParameters.SelectionBounds;
             if (!ObjectInstead)
             {
-                using (Graphics g = new RenderArgs(txt).Graphics)
+                using (RenderArgs txtArgs = new RenderArgs(txt))
+                using (Graphics g = txtArgs.Graphics)
                 {
                     using (Region selRegion = new Region(txt.Bounds))
                     {
@@ -1141,7 +1146,8 @@ namespace CreativeTextProEffect
                 // transparent and redrawing the text gives wrk an alpha channel equal to the glyph
                 // coverage, which becomes the output alpha below.
                 wrk.Fill(rect, ColorBgra.Transparent);
-                using (Graphics g = new RenderArgs(wrk).Graphics)
+                using (RenderArgs wrkArgs = new RenderArgs(wrk))
+                using (Graphics g = wrkArgs.Graphics)
                 {
                     // The clip is rect rather than the whole surface, so each call touches only
                     // its own part of the shared wrk surface.

@@ -149,7 +149,7 @@ namespace PaintDotNet
     }
 
     /// <summary>A surface to render into, with a GDI+ Graphics that draws straight into its memory.</summary>
-    public class RenderArgs
+    public class RenderArgs : IDisposable
     {
         private Bitmap bitmap;
 
@@ -171,6 +171,13 @@ namespace PaintDotNet
                 bitmap ??= new Bitmap(Surface.Width, Surface.Height, Surface.Stride, PixelFormat.Format32bppPArgb, Surface.Scan0);
                 return Graphics.FromImage(bitmap);
             }
+        }
+
+        /// <summary>Frees the bitmap that Graphics draws through; the surface stays the caller's.</summary>
+        public void Dispose()
+        {
+            bitmap?.Dispose();
+            bitmap = null;
         }
     }
 }
