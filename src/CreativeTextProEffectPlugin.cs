@@ -36,7 +36,7 @@ namespace CreativeTextProEffect
         /// </summary>
         private bool ObjectInstead;
         private string TextVar = "Enter your text here";
-        private FontFamily fontName = new FontFamily("Arial");
+        private FontFamily fontFamily = new FontFamily("Arial");
         private int FontSize = 108;
         private double LightAngle = -45;
         private bool soft;
@@ -168,7 +168,7 @@ namespace CreativeTextProEffect
         private SepiaEffect sepiaEffect = new SepiaEffect();
         #endregion
 
-        #region Binary Pixel Ops
+        #region Pixel Ops
         /// <summary>
         /// Per-pixel operations shared across render calls. They are used only through Apply and
         /// hold no per-call state.
@@ -583,7 +583,7 @@ namespace CreativeTextProEffect
             ObjectInstead = token.GetProperty<BooleanProperty>(PropertyNames.Object).Value;
 
             TextVar = token.GetProperty<StringProperty>(PropertyNames.TextVar).Value;
-            fontName = (FontFamily)token.GetProperty<StaticListChoiceProperty>(PropertyNames.FontName).Value;
+            fontFamily = (FontFamily)token.GetProperty<StaticListChoiceProperty>(PropertyNames.FontName).Value;
             FontSize = token.GetProperty<Int32Property>(PropertyNames.FontSize).Value;
             LightAngle = token.GetProperty<DoubleProperty>(PropertyNames.LightAngle).Value;
             blurAmt = token.GetProperty<Int32Property>(PropertyNames.BlurAmt).Value;
@@ -991,21 +991,21 @@ namespace CreativeTextProEffect
                     }
                     break;
                 case (int)VariationOptions.Splatter:
-                    using (Bitmap tortoiseshell = new Bitmap(typeof(CreativeTextProEffectPlugin), "BloodSplatter.png"))
+                    using (Bitmap splatter = new Bitmap(typeof(CreativeTextProEffectPlugin), "BloodSplatter.png"))
                     {
-                        imageSurface.CopyFromGdipBitmap(tortoiseshell);
+                        imageSurface.CopyFromGdipBitmap(splatter);
                     }
                     break;
                 case (int)VariationOptions.CandyCane:
-                    using (Bitmap tortoiseshell = new Bitmap(typeof(CreativeTextProEffectPlugin), "CandyCane.png"))
+                    using (Bitmap candyCane = new Bitmap(typeof(CreativeTextProEffectPlugin), "CandyCane.png"))
                     {
-                        imageSurface.CopyFromGdipBitmap(tortoiseshell);
+                        imageSurface.CopyFromGdipBitmap(candyCane);
                     }
                     break;
                 case (int)VariationOptions.Peppermint:
-                    using (Bitmap tortoiseshell = new Bitmap(typeof(CreativeTextProEffectPlugin), "Peppermint.png"))
+                    using (Bitmap peppermint = new Bitmap(typeof(CreativeTextProEffectPlugin), "Peppermint.png"))
                     {
-                        imageSurface.CopyFromGdipBitmap(tortoiseshell);
+                        imageSurface.CopyFromGdipBitmap(peppermint);
                     }
                     break;
                 case (int)VariationOptions.Check:
@@ -1034,16 +1034,16 @@ namespace CreativeTextProEffect
                 using (RenderArgs txtArgs = new RenderArgs(txt))
                 using (Graphics g = txtArgs.Graphics)
                 {
-                    using (Region selRegion = new Region(txt.Bounds))
+                    using (Region clipRegion = new Region(txt.Bounds))
                     {
                         using (SolidBrush blackFill = new SolidBrush(ColorBgra.Black))
                         {
-                            using (Font font = new Font(fontName, FontSize))
+                            using (Font font = new Font(fontFamily, FontSize))
                             {
 
                                 // Here the clip is the whole surface, because the relief is built
                                 // for the full image in one pass before any region is rendered.
-                                g.Clip = selRegion;
+                                g.Clip = clipRegion;
                                 g.TextRenderingHint = TextRenderingHint.AntiAliasGridFit;
                                 // The text is anchored at the top-left of the selection. Text that
                                 // runs past the surface edge is clipped.
@@ -1151,14 +1151,14 @@ namespace CreativeTextProEffect
                 {
                     // The clip is rect rather than the whole surface, so each call touches only
                     // its own part of the shared wrk surface.
-                    using (Region selRegion = new Region(rect))
+                    using (Region clipRegion = new Region(rect))
                     {
                         using (SolidBrush blackFill = new SolidBrush(ColorBgra.Black))
                         {
-                            using (Font font = new Font(fontName, FontSize))
+                            using (Font font = new Font(fontFamily, FontSize))
                             {
 
-                                g.Clip = selRegion;
+                                g.Clip = clipRegion;
                                 g.TextRenderingHint = TextRenderingHint.AntiAliasGridFit;
                                 // The font, size, hint and origin must match the drawing in
                                 // PreRender so that this mask lines up with the embossed relief.
@@ -1170,7 +1170,7 @@ namespace CreativeTextProEffect
             }
             // The Amount percentage becomes a 0–1 factor. For example, 75 gives 0.75, so a texel
             // alpha of 200 becomes 150 before blending.
-            double variationMuliplier = variationPct / 100.0d;
+            double variationMultiplier = variationPct / 100.0d;
             for (int y = rect.Top; y < rect.Bottom; ++y)
             {
                 // Cancellation is checked once per row. A cancelled call leaves the rest of rect
@@ -1195,33 +1195,33 @@ namespace CreativeTextProEffect
                             // different blend modes. Amount scales the inverse's alpha, so 0
                             // leaves the relief unchanged.
                             ColorBgra subtlePixel = invertOp.Apply(textPixel);
-                            subtlePixel.A = (byte)(subtlePixel.A * variationMuliplier);
+                            subtlePixel.A = (byte)(subtlePixel.A * variationMultiplier);
                             textPixel = overlayOp.Apply(textPixel, subtlePixel);
                             break;
                         case (int)VariationOptions.Dark:
                             ColorBgra multiplyPixel = invertOp.Apply(textPixel);
-                            multiplyPixel.A = (byte)(multiplyPixel.A * variationMuliplier);
+                            multiplyPixel.A = (byte)(multiplyPixel.A * variationMultiplier);
                             textPixel = multiplyOp.Apply(textPixel, multiplyPixel);
                             break;
                         case (int)VariationOptions.Chrome:
                             ColorBgra inversePixel = invertOp.Apply(textPixel);
-                            inversePixel.A = (byte)(inversePixel.A * variationMuliplier);
+                            inversePixel.A = (byte)(inversePixel.A * variationMultiplier);
                             textPixel = differenceOp.Apply(textPixel, inversePixel);
                             break;
                         case (int)VariationOptions.Light:
                             ColorBgra lightenPixel = invertOp.Apply(textPixel);
-                            lightenPixel.A = (byte)(lightenPixel.A * variationMuliplier);
+                            lightenPixel.A = (byte)(lightenPixel.A * variationMultiplier);
                             textPixel = lightenOp.Apply(textPixel, lightenPixel);
                             break;
                         case (int)VariationOptions.Bright:
                             ColorBgra screenPixel = invertOp.Apply(textPixel);
-                            screenPixel.A = (byte)(screenPixel.A * variationMuliplier);
+                            screenPixel.A = (byte)(screenPixel.A * variationMultiplier);
                             textPixel = screenOp.Apply(textPixel, screenPixel);
                             break;
                         case (int)VariationOptions.Copper:
                             // A solid colour is colour-burned over the relief. Its alpha is 255 ×
                             // factor, so an Amount of 75 gives 191.
-                            ColorBgra copper = ColorBgra.FromBgra(96, 106, 160, (byte)(255.0 * variationMuliplier));
+                            ColorBgra copper = ColorBgra.FromBgra(96, 106, 160, (byte)(255.0 * variationMultiplier));
                             textPixel = colorburnOp.Apply(textPixel, copper);
                             break;
                         case (int)VariationOptions.CopperPipe:
@@ -1270,11 +1270,11 @@ namespace CreativeTextProEffect
                             ColorBgra img = rotate
                                 ? imageSurface.GetBilinearSampleWrapped(y * (float)Zoom, x * (float)Zoom)
                                 : imageSurface.GetBilinearSampleWrapped(x * (float)Zoom, y * (float)Zoom);
-                            img.A = (byte)(img.A * variationMuliplier);
+                            img.A = (byte)(img.A * variationMultiplier);
                             textPixel = overlayOp.Apply(textPixel, img);
                             break;
                         case (int)VariationOptions.Gold:
-                            ColorBgra gold = ColorBgra.FromBgra(0, 215, 255, (byte)(255.0 * variationMuliplier));
+                            ColorBgra gold = ColorBgra.FromBgra(0, 215, 255, (byte)(255.0 * variationMultiplier));
                             textPixel = colorburnOp.Apply(textPixel, gold);
                             break;
                         case (int)VariationOptions.Rust3:
@@ -1287,7 +1287,7 @@ namespace CreativeTextProEffect
                             ColorBgra img1 = rotate
                                 ? imageSurface.GetBilinearSampleWrapped(-y * (float)Zoom, x * (float)Zoom)
                                 : imageSurface.GetBilinearSampleWrapped(x * (float)Zoom, y * (float)Zoom);
-                            img1.A = (byte)(img1.A * variationMuliplier);
+                            img1.A = (byte)(img1.A * variationMultiplier);
                             textPixel = overlayOp.Apply(textPixel, img1);
                             break;
                         case (int)VariationOptions.Clipboard:
@@ -1298,7 +1298,7 @@ namespace CreativeTextProEffect
                                 ColorBgra imgC = rotate
                                     ? clipboardSurface.GetBilinearSampleWrapped(y * (float)Zoom, x * (float)Zoom)
                                     : clipboardSurface.GetBilinearSampleWrapped(x * (float)Zoom, y * (float)Zoom);
-                                imgC.A = (byte)(imgC.A * variationMuliplier);
+                                imgC.A = (byte)(imgC.A * variationMultiplier);
                                 textPixel = overlayOp.Apply(textPixel, imgC);
                             }
                             break;

@@ -13,8 +13,8 @@ namespace CreativeTextProEffect
 
 		static FontUtil()
 		{
-			using var iif = new InstalledFontCollection();
-			UsableFontFamilies = iif.Families
+			using var installedFonts = new InstalledFontCollection();
+			UsableFontFamilies = installedFonts.Families
 				.Where(font => font.IsStyleAvailable(FontStyle.Regular))
 				.ToArray();
 		}
