@@ -41,7 +41,7 @@ namespace CreativeTextProEffect
         private double LightAngle = -45;
         private bool soft;
         private int blurAmt = 4;
-        private byte variation = (byte)0;
+        private byte variation = 0;
         private int variationPct = 75;
         private bool rotate = false;
         private double Zoom = 1;
